@@ -117,9 +117,12 @@ namespace SellaTra
 			{
 				
 			}
-			// With no schedule the countdown timer is never started here.
+			// With no schedule the countdown timer is stopped.
 			if(this.TimerInterwal == 0)
+			{
+				this.TimerUpdate.Enabled = false;
 				return;
+			}
 			// The index must be 0 to 6. The hours display in TimerUpdateTick wraps past 23 h, so
 			// the 12 h setting still fits.
 			this.TimerElapsed = TimerClock[this.TimerInterwal] * 3600;

@@ -46,6 +46,7 @@ namespace SellaTra
         int ProductChanged;
         int MainStorageId;
         string MainURL;
+        string SmtpHost;
         string[] lines;
 
         List<string[]> il = new List<string[]>();
@@ -173,6 +174,11 @@ namespace SellaTra
             try
             {
                 MainURL = (SystemClass.LoadIni("setup", "MainURL").ToString());
+            }
+            catch (Exception) { }
+            try
+            {
+                SmtpHost = (SystemClass.LoadIni("setup", "SmtpHost").ToString());
             }
             catch (Exception) { }
         }
@@ -524,7 +530,8 @@ namespace SellaTra
             try
             {
                 // Unlike the XML formats, this goes through every line of the file in one timer
-                // tick.
+                // tick, so the loop bound of UpdateRecord becomes the number of lines.
+                this.SymbolsShopNum = lines.Length;
                 foreach (string line in lines)
                 {
                     string[] car = line.Split(',');
@@ -618,7 +625,8 @@ namespace SellaTra
             {
                 // The cache is cleared only after the user confirms.
                 sql.SetFile("xml_list");
-                sql.UpdateXML(this.SymbolsShopNum, 0);
+                // Stored count 0 for every feed, so the next run fetches the shop's symbols again.
+                sql.UpdateXML(0, 0);
                 string query = "delete from items where itemId>=0";
                 sql.SetFile("items");
                 sql.ExecuteQuery(query);
@@ -675,7 +683,7 @@ namespace SellaTra
                     string body = "<html><body>Towary których nie ma w sklepie dla dostawcy " + this.Name + " a występują w XML: " + res;
                     body += "<br><br>Raport wysłany automatycznie przez program SellaTra.</body></html>";
                     MailMessage message = new MailMessage();
-                    SmtpClient SC = new SmtpClient("mail.example");
+                    SmtpClient SC = new SmtpClient(SmtpHost);
                     message.IsBodyHtml = true;
                     message.From = new System.Net.Mail.MailAddress("no_reply@mail.example");
                     message.To.Add(this.Email);
@@ -733,7 +741,7 @@ namespace SellaTra
                     string body = "<html><body>Towary których brakuje w pliku XML dla dostawcy " + this.Name + " : " + prod;
                     body += "<br><br>Raport wysłany automatycznie przez program SellaTra.</body></html>";
                     MailMessage message = new MailMessage();
-                    SmtpClient SC = new SmtpClient("mail.example");
+                    SmtpClient SC = new SmtpClient(SmtpHost);
                     message.IsBodyHtml = true;
                     message.From = new System.Net.Mail.MailAddress("no_reply@mail.example");
                     message.To.Add(this.Email);
