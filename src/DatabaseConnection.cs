@@ -45,16 +45,20 @@ namespace SellaTra
 
         public DataSet SelectSpecXML(string fields, string where)
         {
-            SetFile("xml_list");
-            return SelectSpec(fields, where);
+            return Select(fields, "xml_list", where);
         }
 
         public DataSet SelectSpec(string fields, string where)
         {
+            return Select(fields, table, where);
+        }
+
+        private DataSet Select(string fields, string from, string where)
+        {
             DataSet ds = new DataSet();
             ds.Tables.Add(new DataTable());
             using (SqliteConnection con = Open())
-            using (SqliteDataReader reader = Command(con, "select " + fields + " from " + table + " where " + where).ExecuteReader())
+            using (SqliteDataReader reader = Command(con, "select " + fields + " from " + from + " where " + where).ExecuteReader())
                 ds.Tables[0].Load(reader);
             return ds;
         }

@@ -58,12 +58,12 @@ namespace SellaTra
 			this.notifyIcon1.Click += new System.EventHandler(this.notifyIcon1_Click);
 			this.notifyIcon1.ContextMenu = this.contextMenu1;
 			
-			this.contextMenu1.MenuItems.Add(this.menuItem1);
-			this.contextMenu1.MenuItems.Add(this.menuItem2);
+			// Added in menu order (Mono's MenuItem.Index does not reorder): clear cache at the top,
+			// then a separator, then exit; the Index values match it.
 			this.contextMenu1.MenuItems.Add(this.menuItem3);
+			this.contextMenu1.MenuItems.Add(this.menuItem2);
+			this.contextMenu1.MenuItems.Add(this.menuItem1);
 			
-			// The Index values reorder the tray menu: clear cache at the top, then a separator,
-			// then exit.
 			this.menuItem1.Index = 2;
 			this.menuItem1.Text = "Wyjście";
 			this.menuItem1.Click += new System.EventHandler(this.menuItem1_Click);

@@ -94,6 +94,11 @@ namespace SellaTra.Tests
             return seen;
         }
 
+        public static Control Find(Form f, string name)
+        {
+            return f.Controls.Find(name, true)[0];
+        }
+
         public static void Click(Form f, string text)
         {
             f.Controls.OfType<Button>().First(b => b.Text == text).PerformClick();

@@ -8,7 +8,7 @@ namespace SellaTra.Tests
     /// <summary>The shop API stand-in with a test catalogue, the settings pointing at it, and an empty cache.</summary>
     class Shop : StandIn
     {
-        public const string Catalogue = "secret\n101 IOF-001\n102 IOF-003\n201 ITC-001\n301 MOV-001\n401 CSV-001\n402 CSV-002\n";
+        public const string Catalogue = "secret\n101 IOF-001\n102 IOF-003\n201 ITC-001\n301 MOV-001\n501 CSV-501\n502 CSV-502\n";
 
         public Shop(string token = "secret") : this(FreePort(), token) { }
 

@@ -15,7 +15,7 @@ namespace SellaTra.Tests
         [InlineData("IOF-", "IOF", Iof, "UpdateData IOF-001 data=12.30|10.00|23|5|1| name=Hurtownia IOF")]
         [InlineData("ITC-", "ITC", "<katalog><t kod=\"ITC-001\" stan=\"7\"/><t kod=\"ITC-009\" stan=\"1\"/></katalog>", "UpdateData ITC-001 data=|||7|1 name=Hurtownia ITC")]
         [InlineData("MOV-", "XML - Movano", "<items><item><partnr>001</partnr><price>10.50</price><price_hurt>8.00</price_hurt><amount>4</amount></item></items>", "UpdateData MOV-001 data=10.50|0|0|4|1|8.00|0| name=Hurtownia XML - Movano")]
-        [InlineData("CSV-", "CSV - Mystic", "x,x,x,x,x,12,001\nx,x,x,x,x,3,009", "UpdateData CSV-001 data=0|0|0|12|1|0|0| name=Hurtownia CSV - Mystic")]
+        [InlineData("CSV-", "CSV - Mystic", "x,x,x,x,x,12,501\nx,x,x,x,x,3,009", "UpdateData CSV-501 data=0|0|0|12|1|0|0| name=Hurtownia CSV - Mystic")]
         public void EachFormatPushesItsChangedItems(string prefix, string format, string feed, string pushed)
         {
             using (Shop shop = new Shop())
@@ -27,6 +27,81 @@ namespace SellaTra.Tests
                     Assert.Equal(new[] { pushed }, shop.Lines.Where(l => l.StartsWith("UpdateData")).ToArray());
                     form.Close();
                 });
+        }
+    
+        [Fact]
+        public void TwoFeedsRunInTurnAndASecondRunPushesOnlyChanges()
+        {
+            using (Shop shop = new Shop())
+                Ui.Run(() =>
+                {
+                    Shop.Feed("IOF-", "Hurtownia IOF", "IOF", Iof);
+                    Shop.Feed("CSV-", "Hurtownia CSV", "CSV - Mystic", "x,x,x,x,x,12,501\nx,x,x,x,x,3,502");
+                    MainForm form = Ui.NewMainForm();
+                    Shop.Update(form);
+                    Assert.Equal(new[] { "IOF-001", "CSV-501", "CSV-502" }, Pushed(shop));
+                    Shop.Feed("CSV-", "Hurtownia CSV", "CSV - Mystic", "x,x,x,x,x,12,501\nx,x,x,x,x,4,502");
+                    new DatabaseConnection().ExecuteQuery("delete from xml_list where id=3");
+                    shop.Lines.Clear();
+                    Shop.Update(form);
+                    Assert.Equal(new[] { "UpdateData CSV-502 data=0|0|0|4|1|0|0| name=Hurtownia CSV" }, shop.Lines.Where(l => l.StartsWith("Update")).ToArray());
+                    form.Close();
+                });
+        }
+
+        [Fact]
+        public void MissingItemsAreSwitchedOffAndPushedAgainWhenBack()
+        {
+            using (Shop shop = new Shop())
+                Ui.Run(() =>
+                {
+                    Shop.Feed("IOF-", "Hurtownia IOF", "IOF", IofOf("001", "003"));
+                    MainForm form = Ui.NewMainForm();
+                    Shop.Update(form);
+                    new DatabaseConnection().ExecuteQuery("update xml_list set url=@p0", new Uri(Shop.Write("one.feed", IofOf("001"))).AbsoluteUri);
+                    shop.Lines.Clear();
+                    Shop.Update(form);
+                    Ui.WaitFor(() => shop.Text().Contains("SwitchOff IOF-003 storageId=1"));
+                    new DatabaseConnection().ExecuteQuery("update xml_list set url=@p0", new Uri(Shop.Write("both.feed", IofOf("001", "003"))).AbsoluteUri);
+                    shop.Lines.Clear();
+                    Shop.Update(form);
+                    Assert.Equal(new[] { "IOF-003" }, Pushed(shop));
+                    form.Close();
+                });
+        }
+
+        [Fact]
+        public void WrongTokenStopsTheRunAndABusyRunRefusesAnother()
+        {
+            using (Shop shop = new Shop("wrong"))
+                Ui.Run(() =>
+                {
+                    Shop.Feed("IOF-", "Hurtownia IOF", "IOF", Iof);
+                    MainForm form = Ui.NewMainForm();
+                    object upd = Ui.Get(form, "upd");
+                    var said = Ui.Answer(() =>
+                    {
+                        Ui.Call(form, "UpdateNowClick", null, EventArgs.Empty);
+                        Ui.Call(form, "UpdateNowClick", null, EventArgs.Empty);
+                        Ui.WaitFor(() => (int)Ui.Call(upd, "GetStatus") == 0);
+                    }, f => Ui.Click(f, "OK"));
+                    Assert.Equal(2, said.Count);
+                    Assert.Contains(said, t => t.StartsWith("Program obecnie aktualizuje dane"));
+                    Assert.Contains("Nieprawidłowy token", said);
+                    Assert.Empty(Pushed(shop));
+                    form.Close();
+                });
+        }
+
+        public static string IofOf(params string[] ids)
+        {
+            return "<offer><products>" + string.Concat(ids.Select(id => "<product id=\"" + id + "\" code_producer=\"A" + id +
+                "\"><price gross=\"12.30\" net=\"10.00\" vat=\"23\"/><sizes><size><stock id=\"1\" quantity=\"5\"/></size></sizes></product>")) + "</products></offer>";
+        }
+
+        static string[] Pushed(Shop shop)
+        {
+            return shop.Lines.Where(l => l.StartsWith("UpdateData")).Select(l => l.Split(' ')[1]).ToArray();
         }
     }
 }
