@@ -7,9 +7,12 @@ accepts any login, and prints each message it receives: recipients, subject and 
 On first start it makes a self-signed certificate for localhost beside this file and trusts it
 for Mono with cert-sync --user; the program's mail server setting is then "localhost".
 """
-import email, email.header, os, ssl, subprocess, time
+import email, email.header, logging, os, ssl, subprocess, time, warnings
 from aiosmtpd.controller import Controller
 from aiosmtpd.smtp import AuthResult
+
+warnings.simplefilter("ignore")  # ssl's and aiosmtpd's deprecation notes
+logging.disable(logging.WARNING)
 
 here = os.path.dirname(os.path.abspath(__file__))
 cert, key = os.path.join(here, "smtp-cert.pem"), os.path.join(here, "smtp-key.pem")
