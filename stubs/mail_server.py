@@ -4,8 +4,8 @@
 Usage: /usr/bin/python3 -u mail_server.py   (Debian's python3-aiosmtpd; port 587 needs root)
 Listens on 127.0.0.1:587 with STARTTLS (TLS 1.0 allowed, as Mono's SmtpClient needs it),
 accepts any login, and prints each message it receives: recipients, subject and decoded body.
-On first start it makes a self-signed certificate for localhost beside this file and trusts it
-for Mono with cert-sync --user; the program's mail server setting is then "localhost".
+On first start it makes a self-signed certificate for localhost in ~/.config/sellatra-mail and
+trusts it for Mono with cert-sync --user; the program's mail server setting is then "localhost".
 """
 import email, email.header, logging, os, ssl, subprocess, time, warnings
 from aiosmtpd.controller import Controller
@@ -14,9 +14,12 @@ from aiosmtpd.smtp import AuthResult
 warnings.simplefilter("ignore")  # ssl's and aiosmtpd's deprecation notes
 logging.disable(logging.WARNING)
 
-here = os.path.dirname(os.path.abspath(__file__))
-cert, key = os.path.join(here, "smtp-cert.pem"), os.path.join(here, "smtp-key.pem")
+# One certificate a user, kept outside the checkout: cert-sync drops a trusted certificate of the
+# same name when another one is added.
+folder = os.path.expanduser("~/.config/sellatra-mail")
+cert, key = os.path.join(folder, "cert.pem"), os.path.join(folder, "key.pem")
 if not os.path.exists(cert):
+    os.makedirs(folder, exist_ok=True)
     subprocess.run(["openssl", "req", "-x509", "-newkey", "rsa:2048", "-nodes", "-days", "3650",
                     "-keyout", key, "-out", cert, "-subj", "/CN=localhost",
                     "-addext", "subjectAltName=DNS:localhost,IP:127.0.0.1"], check=True, capture_output=True)
