@@ -12,12 +12,13 @@ namespace SellaTra.Tests
             using (StandIn mail = new StandIn("/usr/bin/python3", "mail_server.py", ""))
                 Ui.Run(() =>
                 {
-                    Shop.Feed("IOF-", "Hurtownia IOF", "IOF", UpdateTests.IofOf("001", "003", "008", "009"));
+                    // One line against the shop's two items: each item is listed once.
+                    Shop.Feed("CSV-", "Mystic CSV", "CSV - Mystic", "x,x,x,x,x,3,009");
                     MainForm form = Ui.NewMainForm();
                     Shop.Update(form);
-                    Ui.WaitFor(() => mail.Text().Contains("-- end of message"));
-                    Assert.Contains("To: sklep@localhost\nSubject: SellaTra - raport - nowe towary w XML: Hurtownia IOF", mail.Text());
-                    Assert.Contains("a występują w XML: <br>008 A008<br>009 A009<br>", mail.Text());
+                    Ui.WaitFor(() => mail.Text().Contains("Towary których nie ma w sklepie"));
+                    Assert.Contains("To: sklep@localhost\nSubject: SellaTra - raport - nowe towary w XML: Mystic CSV", mail.Text());
+                    Assert.Contains("a występują w XML: <br>009<br><br>Raport", mail.Text());
                     form.Close();
                 });
         }
