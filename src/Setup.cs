@@ -1,5 +1,4 @@
 using System;
-using System.Data;
 using System.Windows.Forms;
 
 namespace SellaTra
@@ -60,7 +59,6 @@ namespace SellaTra
 		
 		void LoadFeeds()
 		{
-			sql.SetFile("xml_list");
 			this.listBoxFeeds.DataSource = sql.SelectSpecXML("id,name || ' - ' || format || ' - ' || prefix as label", "id>0 order by name desc").Tables[0];
 		}
 		
