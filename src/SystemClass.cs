@@ -12,8 +12,8 @@ namespace SellaTra
     /// </summary>
     public static class SystemClass
     {
-        // folder na pliki
-        static string INI_F = Environment.GetFolderPath(Environment.SpecialFolder.System);
+        // folder na pliki: ustawienia uzytkownika, zapisywalne bez praw administratora
+        static string INI_F = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create);
         // logowanie
         static Boolean tryb_LOGUJ_ZDARZENIA = false;
         /// <summary>

@@ -227,7 +227,22 @@ namespace SellaTra
             MainForm.ProgressText.Visible = false;
             SystemClass.SaveLog("Pobieranie symbolu - SymbolPrefix:" + SymbolPrefix.ToString() + " ,id:" + id.ToString());
 
-            GetSymbols();
+            // A failed download ends this feed, so no document or file left from before is read
+            // under it.
+            if (e.Error != null)
+            {
+                SkipFeed(e.Error);
+                return;
+            }
+            try
+            {
+                GetSymbols();
+            }
+            catch (Exception ee)
+            {
+                // The shop did not answer the token check.
+                SkipFeed(ee);
+            }
         }
         public void GetSymbols()
         {
@@ -246,7 +261,7 @@ namespace SellaTra
                 try
                 {
                     StepDesc = "Pobieranie danych ze sklepu dla prefixu: " + SymbolPrefix.ToString();
-                    string SymbolsShopNum1 = se.GetSymbols("GetSymbolNum&SymbolPrefix=" + SymbolPrefix);
+                    string SymbolsShopNum1 = se.GetSymbols("GetSymbolNum&SymbolPrefix=" + Uri.EscapeDataString(SymbolPrefix));
                     this.SymbolsShopNum = int.Parse(SymbolsShopNum1);
 
                     SystemClass.SaveLog("GetSymbols - " + SymbolsNum.ToString() + ":" + SymbolsShopNum.ToString());
@@ -268,7 +283,7 @@ namespace SellaTra
                 }
                 catch (Exception ee)
                 {
-                    SystemClass.SaveLog("GetSymbols - Error: " + ee.ToString());
+                    SkipFeed(ee);
                 }
             }
 
@@ -284,13 +299,23 @@ namespace SellaTra
                 // is the zero-based index: the first tick sends limit=0.
                 TimerGetSymbol.Enabled = false;
 
-                string result1 = se.GetSymbols("GetSymbolData&SymbolPrefix=" + this.SymbolPrefix + "&limit=" + (this.SymbolsReaded - 1));
-                // The reply is expected as itemId|sign.
-                string[] data = result1.Split('|');
-
                 int date = 1;
-                int itemId = int.Parse(data[0]);
-                string sign = data[1];
+                int itemId;
+                string sign;
+                try
+                {
+                    string result1 = se.GetSymbols("GetSymbolData&SymbolPrefix=" + Uri.EscapeDataString(this.SymbolPrefix) + "&limit=" + (this.SymbolsReaded - 1));
+                    // The reply is expected as itemId|sign.
+                    string[] data = result1.Split('|');
+                    itemId = int.Parse(data[0]);
+                    sign = data[1];
+                }
+                catch (Exception ee)
+                {
+                    // The count is not stored, so the next run fetches the symbols again.
+                    SkipFeed(ee);
+                    return;
+                }
 
                 try
                 {
@@ -328,7 +353,13 @@ namespace SellaTra
                     string current1 = System.IO.Directory.GetCurrentDirectory();
                     xmlDocContinents.Load(current1 + "/_xml/" + PrefixFileReplacer(this.SymbolPrefix) + ".xml");
                 }
-                catch { }
+                catch (Exception ee)
+                {
+                    // A file that can't be read ends this feed, so no part of it is pushed or
+                    // switched off.
+                    SkipFeed(ee);
+                    return;
+                }
             }
             // The counter was used for fetching symbols and now counts feed items, so it starts
             // again from zero.
@@ -392,7 +423,7 @@ namespace SellaTra
                         if (sql.SelObj("crc", "sign", sign) != iof_crc)
                         {
                             ProductChanged++;
-                            string resp = se.GetSymbols("UpdateData&SymbolPrefix=" + this.SymbolPrefix + "&data=" + ToUpdate.ToString() + "&sign=" + sign + "&name=" + this.Name);
+                            string resp = se.GetSymbols("UpdateData&SymbolPrefix=" + Uri.EscapeDataString(this.SymbolPrefix) + "&data=" + Uri.EscapeDataString(ToUpdate) + "&sign=" + Uri.EscapeDataString(sign) + "&name=" + Uri.EscapeDataString(this.Name));
                             if (resp == "OK")
                             {
                                 sql.SetFile("items");
@@ -415,7 +446,11 @@ namespace SellaTra
                 // moves on to the next product.
                 this.SymbolsReaded++;
             }
-            catch { }
+            catch
+            {
+                // A product that lacks its id or code is passed over too.
+                this.SymbolsReaded++;
+            }
 
 
         }
@@ -449,7 +484,7 @@ namespace SellaTra
                         if (itc_crc_sql != itc_crc)
                         {
                             ProductChanged++;
-                            string resp = se.GetSymbols("UpdateData&SymbolPrefix=" + this.SymbolPrefix + "&data=" + ToUpdate.ToString() + "&sign=" + k + "&name=" + this.Name);
+                            string resp = se.GetSymbols("UpdateData&SymbolPrefix=" + Uri.EscapeDataString(this.SymbolPrefix) + "&data=" + Uri.EscapeDataString(ToUpdate) + "&sign=" + Uri.EscapeDataString(k) + "&name=" + Uri.EscapeDataString(this.Name));
                             if (resp == "OK")
                             {
                                 sql.SetFile("items");
@@ -467,7 +502,11 @@ namespace SellaTra
                 }
                 this.SymbolsReaded++;
             }
-            catch { }
+            catch
+            {
+                // An item without its kod is passed over too.
+                this.SymbolsReaded++;
+            }
         }
         private void XMLMovano()
         {
@@ -501,7 +540,7 @@ namespace SellaTra
                         if (iof_crc_sql != iof_crc)
                         {
                             ProductChanged++;
-                            string resp = se.GetSymbols("UpdateData&SymbolPrefix=" + this.SymbolPrefix + "&data=" + ToUpdate.ToString() + "&sign=" + kod + "&name=" + this.Name);
+                            string resp = se.GetSymbols("UpdateData&SymbolPrefix=" + Uri.EscapeDataString(this.SymbolPrefix) + "&data=" + Uri.EscapeDataString(ToUpdate) + "&sign=" + Uri.EscapeDataString(kod) + "&name=" + Uri.EscapeDataString(this.Name));
                             SystemClass.SaveLog(resp);
                             if (resp == "OK")
                             {
@@ -521,7 +560,12 @@ namespace SellaTra
                 }
                 this.SymbolsReaded++;
             }
-            catch (Exception e) { SystemClass.SaveLog(e.ToString()); }
+            catch (Exception e)
+            {
+                // An item that lacks one of its elements is passed over too.
+                SystemClass.SaveLog(e.ToString());
+                this.SymbolsReaded++;
+            }
         }
         private void CSV(string format)
         {
@@ -552,7 +596,7 @@ namespace SellaTra
                         if (crc1 != crc2)
                         {
                             ProductChanged++;
-                            string resp = se.GetSymbols("UpdateData&SymbolPrefix=" + this.SymbolPrefix + "&data=" + ToUpdate.ToString() + "&sign=" + kod + "&name=" + this.Name);
+                            string resp = se.GetSymbols("UpdateData&SymbolPrefix=" + Uri.EscapeDataString(this.SymbolPrefix) + "&data=" + Uri.EscapeDataString(ToUpdate) + "&sign=" + Uri.EscapeDataString(kod) + "&name=" + Uri.EscapeDataString(this.Name));
                             SystemClass.SaveLog(resp);
                             if (resp == "OK")
                             {
@@ -603,10 +647,15 @@ namespace SellaTra
             else
             {
                 TimerUpdate.Enabled = false;
-                // Switch-off is only queued here, because it runs on its own timer. New items are
-                // mailed straight away.
+                // Switch-off runs on its own timer while new items are mailed. The feed ends only
+                // when SwitchOffRecord has cleared its list, as the next feed's ResetNext clears it
+                // and changes the prefix.
                 SwitchOffProducts();
                 NewProducts();
+                while (ItemToSwitchOff.Count > 0)
+                {
+                    System.Threading.Thread.Sleep(10);
+                }
                 if (xml_list_num < num)
                 {
                     this.Status = 2;
@@ -693,6 +742,8 @@ namespace SellaTra
                     SC.EnableSsl = true;
                     SC.Credentials = new NetworkCredential("no_reply@mail.example", "SMTP_PASSWORD");
                     SC.Send(message);
+                    message.Dispose();
+                    SC.Dispose();
                 }
                 catch { }
             }
@@ -703,7 +754,17 @@ namespace SellaTra
             if (SwitchOffReaded < ItemToSwitchOff.Count)
             {
                 string sign = ItemToSwitchOff[SwitchOffReaded].ToString();
-                string result1 = se.GetSymbols("SwitchOff&SymbolPrefix=" + this.SymbolPrefix + "&storageId=" + MainStorageId.ToString() + "&sign=" + sign);
+                string result1 = null;
+                try
+                {
+                    result1 = se.GetSymbols("SwitchOff&SymbolPrefix=" + Uri.EscapeDataString(this.SymbolPrefix) + "&storageId=" + MainStorageId.ToString() + "&sign=" + Uri.EscapeDataString(sign));
+                }
+                catch (Exception ee)
+                {
+                    // UpdateRecord waits for the end of the list, so a failed request only leaves
+                    // this item for the next run.
+                    SystemClass.SaveLog("SwitchOffRecord - Error: " + ee.ToString());
+                }
 
                 // Only a confirmed "OK" from the shop leads to UpdateCRC for that sign.
                 if (result1 == "OK")
@@ -751,6 +812,8 @@ namespace SellaTra
                     SC.EnableSsl = true;
                     SC.Credentials = new NetworkCredential("no_reply@mail.example", "SMTP_PASSWORD");
                     SC.Send(message);
+                    message.Dispose();
+                    SC.Dispose();
                 }
                 catch { }
             }
@@ -758,11 +821,11 @@ namespace SellaTra
         string IOFQuantity(XmlNodeList lstContinents, string sign)
         {
             string il1 = null;
-            // Scans every product for a matching id, so a later match replaces an earlier one. If
-            // no product matches, the result is null.
+            // Scans every product for a matching id, so a later match replaces an earlier one. A
+            // product without an id is passed over. If no product matches, the result is null.
             foreach (XmlNode schemaInfo in lstContinents)
             {
-                if (schemaInfo.Attributes["id"].InnerText.ToString() == sign)
+                if (schemaInfo.Attributes["id"]?.InnerText.ToString() == sign)
                 {
                     var p = schemaInfo.SelectSingleNode("sizes");
                     var q = p.SelectSingleNode("size");
@@ -773,6 +836,20 @@ namespace SellaTra
                 }
             }
             return il1;
+        }
+        /// <summary>
+        /// Ends a feed whose file or shop symbols could not be had: nothing is pushed or switched
+        /// off for it, and the run moves on to the next feed as at the end of UpdateRecord.
+        /// </summary>
+        private void SkipFeed(Exception e)
+        {
+            SystemClass.SaveLog("SkipFeed - " + Name + " - Error: " + e.ToString());
+            this.Status = xml_list_num < num ? 2 : 0;
+            if (this.Status == 0)
+            {
+                xml_list_num = 0;
+                num = 0;
+            }
         }
         private string PrefixFileReplacer(string name)
         {

@@ -56,7 +56,7 @@ namespace SellaTra.Tests
         [Fact]
         public void SettingsAreReadBackAndAMissingKeyIsEmpty()
         {
-            string ini = Environment.GetFolderPath(Environment.SpecialFolder.System) + "/sellatra.ini";
+            string ini = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "/sellatra.ini";
             File.WriteAllText(ini, "[other]\nMainURL=inny\n");
             SystemClass.SaveIni("MainURL", "http://sklep.localhost");
             SystemClass.SaveIni("Email", "a@localhost");

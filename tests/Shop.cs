@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 
@@ -8,7 +9,9 @@ namespace SellaTra.Tests
     /// <summary>The shop API stand-in with a test catalogue, the settings pointing at it, and an empty cache.</summary>
     class Shop : StandIn
     {
-        public const string Catalogue = "secret\n101 IOF-001\n102 IOF-003\n201 ITC-001\n301 MOV-001\n501 CSV-501\n502 CSV-502\n";
+        // BAD-1's id is no number, so its reply can't be read; OFF- has twenty items to switch off.
+        public static readonly string Catalogue = "secret\n101 IOF-001\n102 IOF-003\n201 ITC-001\n301 MOV-001\n501 CSV-501\n502 CSV-502\nx BAD-1\n" +
+            string.Concat(Enumerable.Range(1, 20).Select(i => (600 + i) + " OFF-" + i + "\n"));
 
         public Shop(string token = "secret") : this(FreePort(), token) { }
 
