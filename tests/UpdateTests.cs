@@ -6,7 +6,7 @@ namespace SellaTra.Tests
 {
     public class UpdateTests
     {
-        // The first product (and item) lacks its id and is skipped.
+        // The first product lacks its id and is skipped, as are the first ITC and Movano items below.
         public const string Iof = "<offer><products><product code_producer=\"A0\"><price gross=\"1\" net=\"1\" vat=\"0\"/></product>" +
             "<product id=\"001\" code_producer=\"A1\"><price gross=\"12.30\" net=\"10.00\" vat=\"23\"/><sizes><size><stock id=\"1\" quantity=\"5\"/></size></sizes></product>" +
             "<product id=\"009\" code_producer=\"A9\"><price gross=\"1.23\" net=\"1.00\" vat=\"23\"/><sizes><size><stock id=\"1\" quantity=\"2\"/></size></sizes></product>" +
