@@ -15,7 +15,7 @@ namespace SellaTra
     public class Update
     {
         DatabaseConnection sql = new DatabaseConnection();
-        XmlDocument xmlDocContinents = new XmlDocument();
+        XmlDocument xmlFeed = new XmlDocument();
         SendData se = new SendData();
 
 
@@ -27,7 +27,7 @@ namespace SellaTra
         static System.Timers.Timer TimerSwitchOff;
         static System.Timers.Timer TimerUpdate;
 
-        string xml;
+        string url;
         private string SymbolPrefix;
         string Name;
         int id;
@@ -49,7 +49,7 @@ namespace SellaTra
         string SmtpHost;
         string[] lines;
 
-        List<string[]> il = new List<string[]>();
+        List<string[]> schema = new List<string[]>();
         System.Collections.ArrayList AllSigns = new System.Collections.ArrayList();
         System.Collections.ArrayList ItemToSwitchOff = new System.Collections.ArrayList();
         System.Collections.ArrayList ItemNew = new System.Collections.ArrayList();
@@ -74,7 +74,7 @@ namespace SellaTra
                     }
                     catch { }
                     SymbolPrefix = ds.Tables[0].Rows[xml_list_num][0].ToString();
-                    xml = ds.Tables[0].Rows[xml_list_num][1].ToString();
+                    url = ds.Tables[0].Rows[xml_list_num][1].ToString();
                     id = int.Parse(ds.Tables[0].Rows[xml_list_num][2].ToString());
                     Name = ds.Tables[0].Rows[xml_list_num][3].ToString();
                     SymbolsFormat = ds.Tables[0].Rows[xml_list_num][4].ToString();
@@ -102,8 +102,8 @@ namespace SellaTra
         {
             // Each entry is an element name followed by the attributes read from it, in payload
             // order. "quantity" is read through IOFQuantity instead.
-            il.Add(new string[] { "price", "gross", "net", "vat", });
-            il.Add(new string[] { "stock", "quantity", });
+            schema.Add(new string[] { "price", "gross", "net", "vat", });
+            schema.Add(new string[] { "stock", "quantity", });
         }
         /// <summary>
         /// Returns items read, total items and the current step text, in that order.
@@ -122,7 +122,7 @@ namespace SellaTra
         /// </summary>
         public void Reset()
         {
-            this.il.Clear();
+            this.schema.Clear();
             SymbolsNumSql = 0;
             SymbolsNum = 0;
             SymbolsReaded = 0;
@@ -130,7 +130,6 @@ namespace SellaTra
             SwitchOffReaded = 0;
             ToUpdate = null;
             ProductChanged = 0;
-            ToUpdate = null;
             Status = 0;
             AllSigns.Clear();
             ItemToSwitchOff.Clear();
@@ -142,7 +141,7 @@ namespace SellaTra
         /// </summary>
         public void ResetNext()
         {
-            this.il.Clear();
+            this.schema.Clear();
             SymbolsNumSql = 0;
             SymbolsNum = 0;
             SymbolsReaded = 0;
@@ -150,7 +149,6 @@ namespace SellaTra
             SwitchOffReaded = 0;
             ToUpdate = null;
             ProductChanged = 0;
-            ToUpdate = null;
             AllSigns.Clear();
             ItemToSwitchOff.Clear();
             ItemNew.Clear();
@@ -191,13 +189,12 @@ namespace SellaTra
             MainForm.ProgressBar1.Visible = true;
             MainForm.ProgressText.Visible = true;
             MainForm.ProgressText.Text = "Pobieranie pliku XML... proszę czekać...";
-            string current1 = System.IO.Directory.GetCurrentDirectory();
             WebClient wc = new WebClient();
             wc.DownloadFileCompleted += new AsyncCompletedEventHandler(Completed);
             wc.DownloadProgressChanged += new DownloadProgressChangedEventHandler(ProgressChanged);
             // The file is named after the prefix, and UpdateItems loads it through the same
             // replacer, so the two paths match.
-            wc.DownloadFileAsync(new Uri(xml), (current1 + "/_xml/" + PrefixFileReplacer(SymbolPrefix) + ".xml"));
+            wc.DownloadFileAsync(new Uri(url), Directory.GetCurrentDirectory() + "/_xml/" + PrefixFileReplacer(SymbolPrefix) + ".xml");
         }
         public void GetCSVFile()
         {
@@ -208,13 +205,12 @@ namespace SellaTra
             MainForm.ProgressBar1.Visible = true;
             MainForm.ProgressText.Visible = true;
             MainForm.ProgressText.Text = "Pobieranie pliku CSV... proszę czekać...";
-            string current1 = System.IO.Directory.GetCurrentDirectory();
             WebClient wc = new WebClient();
             wc.DownloadFileCompleted += new AsyncCompletedEventHandler(Completed);
             wc.DownloadProgressChanged += new DownloadProgressChangedEventHandler(ProgressChanged);
             // CSV files are named after Name rather than the prefix. UpdateItems reads them under
             // the same name.
-            wc.DownloadFileAsync(new Uri(xml), (current1 + "/_csv/" + PrefixFileReplacer(Name) + ".csv"));
+            wc.DownloadFileAsync(new Uri(url), Directory.GetCurrentDirectory() + "/_csv/" + PrefixFileReplacer(Name) + ".csv");
         }
         void ProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
@@ -261,8 +257,7 @@ namespace SellaTra
                 try
                 {
                     StepDesc = "Pobieranie danych ze sklepu dla prefixu: " + SymbolPrefix.ToString();
-                    string SymbolsShopNum1 = se.GetSymbols("GetSymbolNum&SymbolPrefix=" + Uri.EscapeDataString(SymbolPrefix));
-                    this.SymbolsShopNum = int.Parse(SymbolsShopNum1);
+                    this.SymbolsShopNum = int.Parse(se.GetSymbols("GetSymbolNum&SymbolPrefix=" + Uri.EscapeDataString(SymbolPrefix)));
 
                     SystemClass.SaveLog("GetSymbols - " + SymbolsNum.ToString() + ":" + SymbolsShopNum.ToString());
 
@@ -350,8 +345,7 @@ namespace SellaTra
                 this.Schemat();
                 try
                 {
-                    string current1 = System.IO.Directory.GetCurrentDirectory();
-                    xmlDocContinents.Load(current1 + "/_xml/" + PrefixFileReplacer(this.SymbolPrefix) + ".xml");
+                    xmlFeed.Load(Directory.GetCurrentDirectory() + "/_xml/" + PrefixFileReplacer(this.SymbolPrefix) + ".xml");
                 }
                 catch (Exception ee)
                 {
@@ -374,39 +368,35 @@ namespace SellaTra
             string code = null;
             try
             {
-                XmlNodeList lstContinents = xmlDocContinents.GetElementsByTagName("product");
-                int lstContinentsCount = lstContinents.Count;
+                XmlNodeList products = xmlFeed.GetElementsByTagName("product");
                 // SymbolsShopNum is reused as the loop bound of UpdateRecord. Before the first
                 // tick it still holds the shop's count, and from then on it holds the number of
                 // product elements in the feed.
-                this.SymbolsShopNum = lstContinentsCount;
-                sign = lstContinents[SymbolsReaded].Attributes["id"].InnerText.ToString();
-                code = lstContinents[SymbolsReaded].Attributes["code_producer"].InnerText.ToString();
+                this.SymbolsShopNum = products.Count;
+                sign = products[SymbolsReaded].Attributes["id"].InnerText;
+                code = products[SymbolsReaded].Attributes["code_producer"].InnerText;
                 AllSigns.Add(sign);
                 try
                 {
                     if (sql.Num("sign", sign) > 0)
                     {
-                        string il2 = null;
                         this.ToUpdate = null;
-                        for (int k = 0; k < il.Count; k++)
+                        for (int k = 0; k < schema.Count; k++)
                         {
-                            string GetTag = il[k][0].ToString();
-                            XmlNodeList lstId = xmlDocContinents.GetElementsByTagName(GetTag);
-                            for (int r = 0; r < (il[k].Length - 1); r++)
+                            XmlNodeList lstId = xmlFeed.GetElementsByTagName(schema[k][0]);
+                            for (int r = 0; r < (schema[k].Length - 1); r++)
                             {
-                                string GetAttribite = il[k][r + 1].ToString();
-                                if (GetAttribite == "quantity")
+                                string attribute = schema[k][r + 1];
+                                if (attribute == "quantity")
                                 {
-                                    il2 = IOFQuantity(lstContinents, sign);
-                                    ToUpdate = ToUpdate + il2 + "|";
+                                    ToUpdate = ToUpdate + IOFQuantity(products, sign) + "|";
                                 }
                                 else
                                 {
                                     // Takes the price element at the same index as the product, so
                                     // the feed must hold exactly one price element per product, in
                                     // product order.
-                                    ToUpdate = ToUpdate + lstId[SymbolsReaded].Attributes[GetAttribite].InnerText.ToString() + "|";
+                                    ToUpdate = ToUpdate + lstId[SymbolsReaded].Attributes[attribute].InnerText + "|";
                                 }
                             }
                         }
@@ -419,8 +409,8 @@ namespace SellaTra
                         // differs from the stored crc, and the crc is saved only after the shop
                         // answers "OK", so a push that is not confirmed is tried again on the next
                         // run.
-                        string iof_crc = SystemClass.MD5(ToUpdate);
-                        if (sql.SelObj("crc", "sign", sign) != iof_crc)
+                        string crc = SystemClass.MD5(ToUpdate);
+                        if (sql.SelObj("crc", "sign", sign) != crc)
                         {
                             ProductChanged++;
                             string resp = se.GetSymbols("UpdateData&SymbolPrefix=" + Uri.EscapeDataString(this.SymbolPrefix) + "&data=" + Uri.EscapeDataString(ToUpdate) + "&sign=" + Uri.EscapeDataString(sign) + "&name=" + Uri.EscapeDataString(this.Name));
@@ -429,7 +419,7 @@ namespace SellaTra
                                 sql.SetFile("items");
                                 // The crc update is limited to this feed's rows, because the same
                                 // sign may exist under another xml_list_id.
-                                sql.ExecuteQuery("update items set crc='" + iof_crc + "' where sign='" + SqlEscape(sign) + "' and xml_list_id='" + id.ToString() + "'");
+                                sql.ExecuteQuery("update items set crc='" + crc + "' where sign='" + SqlEscape(sign) + "' and xml_list_id='" + id + "'");
                             }
                         }
                     }
@@ -456,45 +446,41 @@ namespace SellaTra
         }
         private void ITCUpdate()
         {
-            string k = null;
+            string sign = null;
             try
             {
-                XmlNodeList it = xmlDocContinents.GetElementsByTagName("t");
-                int itCount = it.Count;
-                this.SymbolsShopNum = itCount;
+                XmlNodeList items = xmlFeed.GetElementsByTagName("t");
+                this.SymbolsShopNum = items.Count;
                 // The sign is the kod attribute with the feed's prefix removed, so that it matches
                 // the signs stored in items.
-                k = it[SymbolsReaded].Attributes["kod"].InnerText.ToString().Replace(this.SymbolPrefix,"");
-                AllSigns.Add(k);
+                sign = items[SymbolsReaded].Attributes["kod"].InnerText.Replace(this.SymbolPrefix,"");
+                AllSigns.Add(sign);
 
 
                 try
                 {
                     sql.SetFile("items");
-                    if (sql.Num("sign", k) > 0)
+                    if (sql.Num("sign", sign) > 0)
                     {
-                        ToUpdate = null;
-                        // ToUpdate is null here, so the payload starts with three empty fields.
-                        // For example stan 7 and storage 3 give "|||7|3", with no trailing
-                        // separator.
-                        this.ToUpdate = this.ToUpdate + "|||" + it[SymbolsReaded].Attributes["stan"].InnerText.ToString() + "|" + MainStorageId;
+                        // The payload starts with three empty fields. For example stan 7 and
+                        // storage 3 give "|||7|3", with no trailing separator.
+                        this.ToUpdate = "|||" + items[SymbolsReaded].Attributes["stan"].InnerText + "|" + MainStorageId;
                         sql.SetFile("items");
-                        string itc_crc = SystemClass.MD5(ToUpdate);
-                        string itc_crc_sql = sql.SelObj("crc", "sign", k).ToString();
-                        if (itc_crc_sql != itc_crc)
+                        string crc = SystemClass.MD5(ToUpdate);
+                        if (sql.SelObj("crc", "sign", sign) != crc)
                         {
                             ProductChanged++;
-                            string resp = se.GetSymbols("UpdateData&SymbolPrefix=" + Uri.EscapeDataString(this.SymbolPrefix) + "&data=" + Uri.EscapeDataString(ToUpdate) + "&sign=" + Uri.EscapeDataString(k) + "&name=" + Uri.EscapeDataString(this.Name));
+                            string resp = se.GetSymbols("UpdateData&SymbolPrefix=" + Uri.EscapeDataString(this.SymbolPrefix) + "&data=" + Uri.EscapeDataString(ToUpdate) + "&sign=" + Uri.EscapeDataString(sign) + "&name=" + Uri.EscapeDataString(this.Name));
                             if (resp == "OK")
                             {
                                 sql.SetFile("items");
-                                sql.ExecuteQuery("update items set crc='" + itc_crc + "' where sign='" + SqlEscape(k) + "' and xml_list_id='" + id.ToString() + "'");
+                                sql.ExecuteQuery("update items set crc='" + crc + "' where sign='" + SqlEscape(sign) + "' and xml_list_id='" + id + "'");
                             }
                         }
                     }
                     else
                     {
-                        ItemNew.Add(k);
+                        ItemNew.Add(sign);
                     }
                 }
                 catch
@@ -516,28 +502,25 @@ namespace SellaTra
             string ilosc = null;
             try
             {
-                XmlNodeList lstContinents = xmlDocContinents.GetElementsByTagName("item");
-                int lstContinentsCount = lstContinents.Count;
-                this.SymbolsShopNum = lstContinentsCount;
-                XmlNode node = lstContinents[SymbolsReaded];
-                kod = node["partnr"].InnerText.ToString();
-                hurt = node["price"].InnerText.ToString();
-                detal = node["price_hurt"].InnerText.ToString();
-                ilosc = node["amount"].InnerText.ToString();
+                XmlNodeList items = xmlFeed.GetElementsByTagName("item");
+                this.SymbolsShopNum = items.Count;
+                XmlNode node = items[SymbolsReaded];
+                kod = node["partnr"].InnerText;
+                detal = node["price"].InnerText;
+                hurt = node["price_hurt"].InnerText;
+                ilosc = node["amount"].InnerText;
                 AllSigns.Add(kod);
                 try
                 {
                     sql.SetFile("items");
                     if (sql.Num("sign", kod) > 0)
                     {
-                        this.ToUpdate = null;
                         // For example price 10.50, amount 4, storage 1 and price_hurt 8.00 give
                         // "10.50|0|0|4|1|8.00|0|".
-                        this.ToUpdate = this.ToUpdate + hurt.ToString() + "|0|0|" + ilosc + "|" + MainStorageId + "|" + detal.ToString() + "|0|";
+                        this.ToUpdate = detal + "|0|0|" + ilosc + "|" + MainStorageId + "|" + hurt + "|0|";
                         sql.SetFile("items");
-                        string iof_crc = SystemClass.MD5(ToUpdate);
-                        string iof_crc_sql = sql.SelObj("crc", "sign", kod).ToString();
-                        if (iof_crc_sql != iof_crc)
+                        string crc = SystemClass.MD5(ToUpdate);
+                        if (sql.SelObj("crc", "sign", kod) != crc)
                         {
                             ProductChanged++;
                             string resp = se.GetSymbols("UpdateData&SymbolPrefix=" + Uri.EscapeDataString(this.SymbolPrefix) + "&data=" + Uri.EscapeDataString(ToUpdate) + "&sign=" + Uri.EscapeDataString(kod) + "&name=" + Uri.EscapeDataString(this.Name));
@@ -545,7 +528,7 @@ namespace SellaTra
                             if (resp == "OK")
                             {
                                 sql.SetFile("items");
-                                sql.ExecuteQuery("update items set crc='" + iof_crc + "' where sign='" + SqlEscape(kod) + "' and xml_list_id='" + id.ToString() + "'");
+                                sql.ExecuteQuery("update items set crc='" + crc + "' where sign='" + SqlEscape(kod) + "' and xml_list_id='" + id + "'");
                             }
                         }
                     }
@@ -570,7 +553,7 @@ namespace SellaTra
         private void CSV(string format)
         {
             string kod = null;
-            string model = null;
+            string ilosc = null;
             try
             {
                 // Unlike the XML formats, this goes through every line of the file in one timer
@@ -578,22 +561,20 @@ namespace SellaTra
                 this.SymbolsShopNum = lines.Length;
                 foreach (string line in lines)
                 {
-                    string[] car = line.Split(',');
+                    string[] columns = line.Split(',');
                     // Column 6 is the sign and column 5 fills the fourth field. For example a
                     // column 5 value of 12 with storage 1 gives "0|0|0|12|1|0|0|".
-                    kod = car[6];
-                    model = car[5];
+                    kod = columns[6];
+                    ilosc = columns[5];
                     AllSigns.Add(kod);
 
                     sql.SetFile("items");
                     if (sql.Num("sign", kod) > 0)
                     {
-                        this.ToUpdate = null;
-                        this.ToUpdate = this.ToUpdate + "0|0|0|" + model + "|" + MainStorageId + "|0|0|";
+                        this.ToUpdate = "0|0|0|" + ilosc + "|" + MainStorageId + "|0|0|";
                         sql.SetFile("items");
-                        string crc1 = SystemClass.MD5(ToUpdate);
-                        string crc2 = sql.SelObj("crc", "sign", kod).ToString();
-                        if (crc1 != crc2)
+                        string crc = SystemClass.MD5(ToUpdate);
+                        if (sql.SelObj("crc", "sign", kod) != crc)
                         {
                             ProductChanged++;
                             string resp = se.GetSymbols("UpdateData&SymbolPrefix=" + Uri.EscapeDataString(this.SymbolPrefix) + "&data=" + Uri.EscapeDataString(ToUpdate) + "&sign=" + Uri.EscapeDataString(kod) + "&name=" + Uri.EscapeDataString(this.Name));
@@ -601,7 +582,7 @@ namespace SellaTra
                             if (resp == "OK")
                             {
                                 sql.SetFile("items");
-                                sql.ExecuteQuery("update items set crc='" + crc1 + "' where sign='" + SqlEscape(kod) + "' and xml_list_id='" + id.ToString() + "'");
+                                sql.ExecuteQuery("update items set crc='" + crc + "' where sign='" + SqlEscape(kod) + "' and xml_list_id='" + id + "'");
                             }
                         }
                     }
@@ -695,9 +676,9 @@ namespace SellaTra
                 {
                     // Every sign is escaped and joined as an SQL list. For example A1 and B'2 give
                     // sign not in('A1','B''2').
-                    string a = String.Join("','", Array.ConvertAll<string, string>((String[])AllSigns.ToArray(Type.GetType("System.String")), SqlEscape));
+                    string signs = String.Join("','", Array.ConvertAll<string, string>((string[])AllSigns.ToArray(typeof(string)), SqlEscape));
                     sql.SetFile("items");
-                    DataSet ds = sql.SelectSpec("sign", "sign not in('" + a + "') and xml_list_id='" + this.id + "'");
+                    DataSet ds = sql.SelectSpec("sign", "sign not in('" + signs + "') and xml_list_id='" + this.id + "'");
 
                     for (int i = 0; i < (ds.Tables[0].Rows.Count); i++)
                     {
@@ -757,7 +738,7 @@ namespace SellaTra
                 string result1 = null;
                 try
                 {
-                    result1 = se.GetSymbols("SwitchOff&SymbolPrefix=" + Uri.EscapeDataString(this.SymbolPrefix) + "&storageId=" + MainStorageId.ToString() + "&sign=" + Uri.EscapeDataString(sign));
+                    result1 = se.GetSymbols("SwitchOff&SymbolPrefix=" + Uri.EscapeDataString(this.SymbolPrefix) + "&storageId=" + MainStorageId + "&sign=" + Uri.EscapeDataString(sign));
                 }
                 catch (Exception ee)
                 {
@@ -818,24 +799,24 @@ namespace SellaTra
                 catch { }
             }
         }
-        string IOFQuantity(XmlNodeList lstContinents, string sign)
+        string IOFQuantity(XmlNodeList products, string sign)
         {
-            string il1 = null;
+            string quantity = null;
             // Scans every product for a matching id, so a later match replaces an earlier one. A
             // product without an id is passed over. If no product matches, the result is null.
-            foreach (XmlNode schemaInfo in lstContinents)
+            foreach (XmlNode product in products)
             {
-                if (schemaInfo.Attributes["id"]?.InnerText.ToString() == sign)
+                if (product.Attributes["id"]?.InnerText == sign)
                 {
-                    var p = schemaInfo.SelectSingleNode("sizes");
-                    var q = p.SelectSingleNode("size");
+                    var sizes = product.SelectSingleNode("sizes");
+                    var size = sizes.SelectSingleNode("size");
                     // Takes the quantity of the stock element with id 1, inside the first size of
                     // the product's sizes.
-                    var ilosc = q.SelectSingleNode("stock[@id='1']");
-                    il1 = ilosc.Attributes["quantity"].InnerText.ToString();
+                    var stock = size.SelectSingleNode("stock[@id='1']");
+                    quantity = stock.Attributes["quantity"].InnerText;
                 }
             }
-            return il1;
+            return quantity;
         }
         /// <summary>
         /// Ends a feed whose file or shop symbols could not be had: nothing is pushed or switched
