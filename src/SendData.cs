@@ -12,7 +12,7 @@ namespace SellaTra
         /// <summary>
         /// Wyslij zapytanie z tokenem pod adres API sklepu i zwroc tekst odpowiedzi
         /// </summary>
-        public string GetSymbols(string query)
+        public string Send(string query)
         {
             WebClient wc = new WebClient();
             wc.Encoding = Encoding.UTF8;

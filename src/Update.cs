@@ -244,7 +244,7 @@ namespace SellaTra
         {
             // An empty request checks the token first. On "auth_failed" the run stops with Status
             // 0.
-            string result1 = se.GetSymbols("");
+            string result1 = se.Send("");
             if (result1 == "auth_failed")
             {
                 MainForm.ProgressBar1.Visible = false;
@@ -257,7 +257,7 @@ namespace SellaTra
                 try
                 {
                     StepDesc = "Pobieranie danych ze sklepu dla prefixu: " + SymbolPrefix.ToString();
-                    this.SymbolsShopNum = int.Parse(se.GetSymbols("GetSymbolNum&SymbolPrefix=" + Uri.EscapeDataString(SymbolPrefix)));
+                    this.SymbolsShopNum = int.Parse(se.Send("GetSymbolNum&SymbolPrefix=" + Uri.EscapeDataString(SymbolPrefix)));
 
                     SystemClass.SaveLog("GetSymbols - " + SymbolsNum.ToString() + ":" + SymbolsShopNum.ToString());
 
@@ -299,7 +299,7 @@ namespace SellaTra
                 string sign;
                 try
                 {
-                    string result1 = se.GetSymbols("GetSymbolData&SymbolPrefix=" + Uri.EscapeDataString(this.SymbolPrefix) + "&limit=" + (this.SymbolsReaded - 1));
+                    string result1 = se.Send("GetSymbolData&SymbolPrefix=" + Uri.EscapeDataString(this.SymbolPrefix) + "&limit=" + (this.SymbolsReaded - 1));
                     // The reply is expected as itemId|sign.
                     string[] data = result1.Split('|');
                     itemId = int.Parse(data[0]);
@@ -413,7 +413,7 @@ namespace SellaTra
                         if (sql.SelObj("crc", "sign", sign) != crc)
                         {
                             ProductChanged++;
-                            string resp = se.GetSymbols("UpdateData&SymbolPrefix=" + Uri.EscapeDataString(this.SymbolPrefix) + "&data=" + Uri.EscapeDataString(ToUpdate) + "&sign=" + Uri.EscapeDataString(sign) + "&name=" + Uri.EscapeDataString(this.Name));
+                            string resp = se.Send("UpdateData&SymbolPrefix=" + Uri.EscapeDataString(this.SymbolPrefix) + "&data=" + Uri.EscapeDataString(ToUpdate) + "&sign=" + Uri.EscapeDataString(sign) + "&name=" + Uri.EscapeDataString(this.Name));
                             if (resp == "OK")
                             {
                                 sql.SetFile("items");
@@ -470,7 +470,7 @@ namespace SellaTra
                         if (sql.SelObj("crc", "sign", sign) != crc)
                         {
                             ProductChanged++;
-                            string resp = se.GetSymbols("UpdateData&SymbolPrefix=" + Uri.EscapeDataString(this.SymbolPrefix) + "&data=" + Uri.EscapeDataString(ToUpdate) + "&sign=" + Uri.EscapeDataString(sign) + "&name=" + Uri.EscapeDataString(this.Name));
+                            string resp = se.Send("UpdateData&SymbolPrefix=" + Uri.EscapeDataString(this.SymbolPrefix) + "&data=" + Uri.EscapeDataString(ToUpdate) + "&sign=" + Uri.EscapeDataString(sign) + "&name=" + Uri.EscapeDataString(this.Name));
                             if (resp == "OK")
                             {
                                 sql.SetFile("items");
@@ -523,7 +523,7 @@ namespace SellaTra
                         if (sql.SelObj("crc", "sign", kod) != crc)
                         {
                             ProductChanged++;
-                            string resp = se.GetSymbols("UpdateData&SymbolPrefix=" + Uri.EscapeDataString(this.SymbolPrefix) + "&data=" + Uri.EscapeDataString(ToUpdate) + "&sign=" + Uri.EscapeDataString(kod) + "&name=" + Uri.EscapeDataString(this.Name));
+                            string resp = se.Send("UpdateData&SymbolPrefix=" + Uri.EscapeDataString(this.SymbolPrefix) + "&data=" + Uri.EscapeDataString(ToUpdate) + "&sign=" + Uri.EscapeDataString(kod) + "&name=" + Uri.EscapeDataString(this.Name));
                             SystemClass.SaveLog(resp);
                             if (resp == "OK")
                             {
@@ -577,7 +577,7 @@ namespace SellaTra
                         if (sql.SelObj("crc", "sign", kod) != crc)
                         {
                             ProductChanged++;
-                            string resp = se.GetSymbols("UpdateData&SymbolPrefix=" + Uri.EscapeDataString(this.SymbolPrefix) + "&data=" + Uri.EscapeDataString(ToUpdate) + "&sign=" + Uri.EscapeDataString(kod) + "&name=" + Uri.EscapeDataString(this.Name));
+                            string resp = se.Send("UpdateData&SymbolPrefix=" + Uri.EscapeDataString(this.SymbolPrefix) + "&data=" + Uri.EscapeDataString(ToUpdate) + "&sign=" + Uri.EscapeDataString(kod) + "&name=" + Uri.EscapeDataString(this.Name));
                             SystemClass.SaveLog(resp);
                             if (resp == "OK")
                             {
@@ -738,7 +738,7 @@ namespace SellaTra
                 string result1 = null;
                 try
                 {
-                    result1 = se.GetSymbols("SwitchOff&SymbolPrefix=" + Uri.EscapeDataString(this.SymbolPrefix) + "&storageId=" + MainStorageId + "&sign=" + Uri.EscapeDataString(sign));
+                    result1 = se.Send("SwitchOff&SymbolPrefix=" + Uri.EscapeDataString(this.SymbolPrefix) + "&storageId=" + MainStorageId + "&sign=" + Uri.EscapeDataString(sign));
                 }
                 catch (Exception ee)
                 {
