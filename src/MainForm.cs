@@ -368,11 +368,9 @@ namespace SellaTra
 		{
 			if (this.drag)
 			{
-				Point point = new Point(e.X, e.Y);
-				Point point2 = this.PointToScreen(point);
+				Point point = this.PointToScreen(new Point(e.X, e.Y));
 				// Subtracting the grab offset keeps the pressed point under the cursor.
-				Point point3 = new Point(point2.X - this.start_point.X, point2.Y - this.start_point.Y);
-				this.Location = point3;
+				this.Location = new Point(point.X - this.start_point.X, point.Y - this.start_point.Y);
 			}
 		}
 

@@ -131,17 +131,17 @@ MessageBoxDefaultButton.Button1);
             {
                 ASCIIEncoding asciiEncoding = new ASCIIEncoding();
 
-                String years = "";
+                String time = "";
                 // Only this separator line gets no time, though it still starts with a space.
                 if (logtext == "------------------------------------------------------ ")
                 {
-                    years = "";
+                    time = "";
                 }
                 else
                 {
                     // In a custom format '/' is the culture's date separator, so the output need
                     // not contain slashes.
-                    years = DateTime.Now.ToString("HH/mm/ss");
+                    time = DateTime.Now.ToString("HH/mm/ss");
                 }
                 // Open throws if the log file does not exist. The path is relative to the current
                 // directory.
@@ -149,7 +149,7 @@ MessageBoxDefaultButton.Button1);
                 StreamReader strmReader = new StreamReader(fs);
                 String text = strmReader.ReadToEnd();
                 strmReader.Close();
-                String txt = years + " " + logtext; ;
+                String txt = time + " " + logtext;
                 // The new line goes before the old text, so the newest entry is first. ASCII
                 // encoding turns non-ASCII characters into '?'.
                 byte[] byteArray = asciiEncoding.GetBytes(txt.ToString() + "\n" + text);
